@@ -59,6 +59,7 @@ namespace Zeus.Logic
         protected virtual void LoadCaptionsDics()
         {
             captions.Add("AktCRL", "Aktualizacja list TSL i CRL");
+            captions.Add("Okno8", "Kreator wysyłki");
         }
 
         protected void OnZeusEvent(ZeusEvent e)
@@ -374,9 +375,9 @@ namespace Zeus.Logic
 
         private void CloseAllChildAppWindows()
         {
-            foreach (IntPtr item in User32Ext.GetChildWindows(platnikAppHandle))
+            foreach (IntPtr item in GetChildWindows2(platnikAppHandle))
             {
-                User32Ext.CloseWindow(item);
+                CloseWindow(item);
             }
         }
 
@@ -468,7 +469,7 @@ namespace Zeus.Logic
         {
             StringBuilder title = new StringBuilder(256);
 
-            User32Ext.GetWindowCaption(hwnd, title, 256);
+            User32Ext.GetWindowText(hwnd, title, 256);
             return title.ToString();
         }
 

@@ -1,0 +1,7 @@
+namespace Zeus.Logic.Interfaces
+{
+    public interface IUzytkownik
+    {
+        int ID { get; }
+    }
+}

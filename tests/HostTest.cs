@@ -25,7 +25,7 @@ namespace Zeus.Logic.Tests
         public new List<IntPtr> GetOwnerWindows(bool mainWindows) => base.GetOwnerWindows(mainWindows);
         public new IntPtr GetTextEdit(string caption, IntPtr w) => base.GetTextEdit(caption, w);
         public new IntPtr GetChildsByClassAndTitle(IntPtr m, string _class, string title) => base.GetChildsByClassAndTitle(m, _class, title);
-        public new void FindButtonAndClick(IntPtr w, string name, int count) => base.FindButtonAndClick(w, name, count);
+        public void FindButtonAndClick(IntPtr w, string name, int count) => base.FindButtonAndClick(w, name, count);
     }
 
     /// <summary>

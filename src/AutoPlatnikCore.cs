@@ -713,9 +713,9 @@ namespace Zeus.Logic
                 var c = SearchWindowsEx(w, "Błąd: Nie znaleziono certyfikatu użytkownika.", "Static", 5);
                 if (c != IntPtr.Zero)
                 {
-                    errorItem.IsError = true;
                     errorItem.FatalError = true;
                     errorItem.ErrorMsg = "Brak certyfikatu";
+                    errorItem.IsError = true;
                     return;
                 }
                 Wait1Sec();
@@ -983,8 +983,8 @@ namespace Zeus.Logic
                 if (GetDialogByStaticText("Podano niepoprawną wartość uwierzytelniającą. Wprowadź ją ponownie.") != IntPtr.Zero)
                 {
                     User32Ext.DialogWindow("OK");
-                    errorItem.IsError = true;
                     errorItem.ErrorMsg = "Podano niepoprawną wartość uwierzytelniającą.";
+                    errorItem.IsError = true;
                     return;
                 }
             }
@@ -1006,8 +1006,8 @@ namespace Zeus.Logic
                 if (GetDialogByStaticText("Błąd: Aplikacja serwera jest chwilowo niedostępna. Proszę ponowić żądanie za kilka minut.") != IntPtr.Zero)
                 {
                     User32Ext.DialogWindow("OK");
-                    errorItem.IsError = true;
                     errorItem.ErrorMsg = "Aplikacja serwera jest chwilowo niedostępna.";
+                    errorItem.IsError = true;
                     return;
                 }
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -105,7 +104,7 @@ namespace Zeus.Logic
 
             // Iterates over a snapshot of the top-level handles, because EnumChildWindows appends
             // children to the same list while the loop runs.
-            foreach (IntPtr windowHandle in windowHandles.ToArray().Select(v => (IntPtr)v))
+            foreach (IntPtr windowHandle in windowHandles.ToArray())
             {
                 User32Ext.EnumChildWindows(windowHandle, callBackPtr, windowHandles);
             }
@@ -168,12 +167,12 @@ namespace Zeus.Logic
         private List<IntPtr> GetOwnerWindows(IntPtr main)
         {
             List<IntPtr> hwndChild = new List<IntPtr>();
-            foreach (object w in GetWindows())
+            foreach (IntPtr w in GetWindows())
             {
-                IntPtr p1 = User32Ext.GetWindow((IntPtr)w, User32Ext.GW_OWNER);
+                IntPtr p1 = User32Ext.GetWindow(w, User32Ext.GW_OWNER);
                 if (main == p1)
                 {
-                    hwndChild.Add((IntPtr)w);
+                    hwndChild.Add(w);
                 }
             }
 
@@ -264,7 +263,6 @@ namespace Zeus.Logic
         /// </summary>
         protected IntPtr GetTextEdit(string caption, IntPtr w)
         {
-            IntPtr ptr = IntPtr.Zero;
             foreach (IntPtr item in GetChildWindows2(w))
             {
                 if (GetTextBoxText(item) == caption)
@@ -272,7 +270,7 @@ namespace Zeus.Logic
                     return User32Ext.GetWindow(item, User32Ext.GW_HWNDNEXT);
                 }
             }
-            return ptr;
+            return IntPtr.Zero;
         }
 
         /// <summary>
@@ -613,11 +611,11 @@ namespace Zeus.Logic
             var wins = GetWindows();
             var list = new List<IntPtr>();
 
-            foreach (var w in wins)
+            foreach (IntPtr w in wins)
             {
-                if (ClassName((IntPtr)w) == _class)
+                if (ClassName(w) == _class)
                 {
-                    list.Add((IntPtr)w);
+                    list.Add(w);
                 }
             }
 
@@ -1020,7 +1018,7 @@ namespace Zeus.Logic
 
         protected void Wait(int sec)
         {
-            System.Threading.Thread.Sleep(sec * 1000);
+            Thread.Sleep(sec * 1000);
         }
 
         protected bool IsControlEnable(IntPtr ptr, int sec = 1)

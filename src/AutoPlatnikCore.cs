@@ -467,7 +467,7 @@ namespace Zeus.Logic
         {
             StringBuilder title = new StringBuilder(256);
 
-            User32Ext.GetWindowText(hwnd, title, 256);
+            User32Ext.GetWindowText(hwnd, title, title.Capacity);
             return title.ToString();
         }
 

@@ -166,17 +166,17 @@ namespace Zeus.Logic
         /// </summary>
         private List<IntPtr> GetOwnerWindows(IntPtr main)
         {
-            List<IntPtr> hwndChild = new List<IntPtr>();
+            List<IntPtr> ownedWindows = new List<IntPtr>();
             foreach (IntPtr w in GetWindows())
             {
-                IntPtr p1 = User32Ext.GetWindow(w, User32Ext.GW_OWNER);
-                if (main == p1)
+                IntPtr owner = User32Ext.GetWindow(w, User32Ext.GW_OWNER);
+                if (main == owner)
                 {
-                    hwndChild.Add(w);
+                    ownedWindows.Add(w);
                 }
             }
 
-            return hwndChild;
+            return ownedWindows;
         }
 
         public void ZalogujDoFirmy(int platnikId)
